@@ -120,7 +120,7 @@ namespace Sollavo.Util.Enums
                     }
                     else
                     {
-                        int lowestOrdinal = -1;
+                        int lowestOrdinal = int.MaxValue;
                         DescriptionAttribute value = null;
                         foreach (DescriptionAttribute att in attArray)
                         {
