@@ -3,12 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Markit.ShellHandler;
+using Caldera.ShellHandler;
 using NSpring.Logging;
 using NSpring.Logging.EventFormatters;
 using NSpring.Logging.Loggers;
-using Utilities;
-using Utilities.Configuration;
 
 namespace Sollavo.TorreVex
 {

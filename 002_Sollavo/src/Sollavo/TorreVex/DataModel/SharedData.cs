@@ -28,6 +28,7 @@ namespace Sollavo.TorreVex.DataModel
         {
         }
 
+        [XmlIgnore]
         public SplashScreenDefinition SplashScreenDefinition
         {
             get { return m_splashScreenDefinition; }
