@@ -180,20 +180,11 @@ namespace Sollavo.Tests
             using (TestHttpServer proxy = new TestHttpServer(request =>
                 "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"))
             {
-                new System.Threading.Thread(() =>
+                Dialogs.AnswerWhenShown<ProxyCredentials>(prompt =>
                 {
-                    Form prompt = null;
-                    while (prompt == null)
-                    {
-                        System.Threading.Thread.Sleep(100);
-                        prompt = Application.OpenForms.OfType<ProxyCredentials>().FirstOrDefault(form => form.IsHandleCreated);
-                    }
-                    prompt.BeginInvoke((MethodInvoker)delegate
-                    {
-                        asked = prompt.Text;
-                        ((Button)prompt.Controls["btnCancel"]).PerformClick();
-                    });
-                }) { IsBackground = true }.Start();
+                    asked = prompt.Text;
+                    ((Button)prompt.Controls["btnCancel"]).PerformClick();
+                });
                 RtdLocalConfig settings = config();
                 settings.EnableManualProxy = true;
                 settings.HttpProxyAddress = proxy.Address;
