@@ -249,7 +249,7 @@ namespace Sollavo.TorreVex {
             }
         }
 
-        private static void updateElement(XElement parent, string name, string value)
+        public static void updateElement(XElement parent, string name, string value)
         {
             XElement node = parent.Element(name);
 
