@@ -11,7 +11,7 @@ namespace Sollavo.Tests
     /// </summary>
     public static class Dialogs
     {
-        public static void AnswerWhenShown<T>(Action<T> answer) where T : Form
+        public static void AnswerWhenShown<T>(Action<T> answer, Func<T, bool> which = null) where T : Form
         {
             new Thread(() =>
             {
@@ -19,7 +19,7 @@ namespace Sollavo.Tests
                 while (dialog == null)
                 {
                     Thread.Sleep(100);
-                    dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.IsHandleCreated);
+                    dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.IsHandleCreated && (which == null || which(form)));
                 }
                 dialog.BeginInvoke((MethodInvoker)(() => answer(dialog)));
             }) { IsBackground = true }.Start();
