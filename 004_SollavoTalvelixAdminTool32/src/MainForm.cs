@@ -127,7 +127,7 @@ namespace Sollavo.TalvelixAdminTool32
             {
                 // The specific catch must come before the general one; it names the file that
                 // could not be written.
-                ErrorHandler.HandleException(ex);
+                ErrorHandler.HandleException(ex, false);
                 MessageBox.Show(this,
                                 string.Format("You do not have Admin rights. Access to the path '{0}' is denied.",
                                               RtdLocalConfig.GetFileName()), "Unauthorised Access!",
@@ -167,7 +167,7 @@ namespace Sollavo.TalvelixAdminTool32
             }
             catch (UnauthorizedAccessException ex)
             {
-                ErrorHandler.HandleException(ex);
+                ErrorHandler.HandleException(ex, false);
                 MessageBox.Show(this,
                                 string.Format("You do not have Admin rights. Access to the path '{0}' is denied.",
                                               AddinConfig.GetFileName()), "Unauthorised Access!",
@@ -197,7 +197,7 @@ namespace Sollavo.TalvelixAdminTool32
             }
             catch (UnauthorizedAccessException ex)
             {
-                ErrorHandler.HandleException(ex);
+                ErrorHandler.HandleException(ex, false);
                 MessageBox.Show(this,
                                 string.Format("You do not have Admin rights. Access to the path '{0}' is denied.",
                                               Preferences.getInstance().FullFileName), "Unauthorised Access!",
@@ -267,17 +267,17 @@ namespace Sollavo.TalvelixAdminTool32
 
         private void connectionTestHelper_ConnectionTestStart(object sender, ConnectionTestStartEventArgs e)
         {
-            LogConnectionTestMessage(e.Message, MessageType.Information);
+            LogConnectionTestMessage(e.Message, MessageType.INFO);
         }
 
         private void connectionTestHelper_ConnectionTestFail(object sender, ConnectionTestFailEventArgs e)
         {
-            LogConnectionTestMessage(e.Message, MessageType.Error);
+            LogConnectionTestMessage(e.Message, MessageType.ERROR);
         }
 
         private void connectionTestHelper_ConnectionTestEnd(object sender, ConnectionTestEndEventArgs e)
         {
-            LogConnectionTestMessage(e.Message, MessageType.Information);
+            LogConnectionTestMessage(e.Message, MessageType.INFO);
         }
 
         private delegate void HandleApiCallBack(RunWorkerCompletedEventArgs e);
@@ -640,7 +640,7 @@ namespace Sollavo.TalvelixAdminTool32
 
         private void initPreferences()
         {
-            Preferences.initConfig();
+            Preferences.initConfig(AddinConfig.Instance.MailServer);
         }
 
         private void initialiseHelp()
@@ -723,7 +723,7 @@ namespace Sollavo.TalvelixAdminTool32
             // and the text box.
             if (e.Error != null)
             {
-                LogConnectionTestMessage(e.Error, MessageType.Error);
+                LogConnectionTestMessage(e.Error, MessageType.ERROR);
             }
             setConnectionTestState(false);
             // This puts the caret at the start and removes any selection after the output.

@@ -38,7 +38,11 @@ namespace Sollavo.Util.Configuration
         [XmlIgnore]
         public int ReloadDelay { get; set; }
 
-        private string FilePath
+        /// <summary>
+        /// The file's path.
+        /// </summary>
+        [XmlIgnore]
+        public string FullFileName
         {
             get { return Path.Combine(m_directory, m_fileName); }
         }
@@ -50,8 +54,8 @@ namespace Sollavo.Util.Configuration
         public virtual Config load()
         {
             Config loaded;
-            DateTime fileTime = File.GetLastWriteTimeUtc(FilePath);
-            using (FileStream stream = File.OpenRead(FilePath))
+            DateTime fileTime = File.GetLastWriteTimeUtc(FullFileName);
+            using (FileStream stream = File.OpenRead(FullFileName))
             {
                 loaded = (Config)new XmlSerializer(GetType()).Deserialize(stream);
             }
@@ -77,7 +81,7 @@ namespace Sollavo.Util.Configuration
             instance.m_lastCheck = DateTime.UtcNow;
             try
             {
-                if (File.Exists(instance.FilePath) && File.GetLastWriteTimeUtc(instance.FilePath) != instance.m_fileTime)
+                if (File.Exists(instance.FullFileName) && File.GetLastWriteTimeUtc(instance.FullFileName) != instance.m_fileTime)
                 {
                     return instance.load();
                 }
