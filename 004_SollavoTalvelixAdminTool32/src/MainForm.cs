@@ -420,9 +420,9 @@ namespace Sollavo.TalvelixAdminTool32
             BindingContext[dgvFeedItems.DataSource, dgvFeedItems.DataMember].SuspendBinding();
             foreach (DataGridViewRow row in dgvFeedItems.SelectedRows)
             {
-                // Removing a bound row deletes its FeedItem from the bound BindingList, which is
-                // the list that gets saved.
-                dgvFeedItems.Rows.Remove(row);
+                // The row's FeedItem is removed from the bound BindingList, the list that gets
+                // saved, and the grid drops its row (Mono's grid does not remove it from the list).
+                (dgvFeedItems.DataSource as BindingList<FeedItem>).Remove((FeedItem)row.DataBoundItem);
             }
             BindingContext[dgvFeedItems.DataSource, dgvFeedItems.DataMember].ResumeBinding();
         }

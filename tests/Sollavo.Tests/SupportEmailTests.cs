@@ -21,15 +21,15 @@ namespace Sollavo.Tests
             control.Status = "Toolkit Version: 1.0.0";
             host.Controls.Add(control);
             host.Show();
-            control.Controls.Find("txtMailServer", true)[0].Text = mailServer;
-            control.Controls.Find("txtFrom", true)[0].Text = from;
-            control.Controls.Find("txtMessage", true)[0].Text = message;
+            control.Controls.Find("txtEmailMailServer", true)[0].Text = mailServer;
+            control.Controls.Find("txtEmailFrom", true)[0].Text = from;
+            control.Controls.Find("txtEmailMessage", true)[0].Text = message;
             return control;
         }
 
         static void send(SupportEmail control)
         {
-            ((Button)control.Controls.Find("btnSend", true)[0]).PerformClick();
+            ((Button)control.Controls.Find("btnEmailSend", true)[0]).PerformClick();
         }
 
         [Fact]
@@ -44,7 +44,7 @@ namespace Sollavo.Tests
                 control.MailServerTextChanged += text => changedServer = text;
                 control.MailSent += (sender, e) => sent = true;
                 control.RaiseError += (ex, standard) => Assert.True(false, ex.ToString());
-                control.Controls.Find("txtMailServer", true)[0].Text = smtp.Address;
+                control.Controls.Find("txtEmailMailServer", true)[0].Text = smtp.Address;
                 send(control);
 
                 Assert.True(sent);
@@ -71,8 +71,8 @@ namespace Sollavo.Tests
                 send(control);
                 Assert.Equal("Support Email", refusal);
 
-                control.Controls.Find("txtMessage", true)[0].Text = "Help";
-                control.Controls.Find("txtFrom", true)[0].Text = "";
+                control.Controls.Find("txtEmailMessage", true)[0].Text = "Help";
+                control.Controls.Find("txtEmailFrom", true)[0].Text = "";
                 refusal = null;
                 Dialogs.AnswerWhenShown<Form>(box => { refusal = box.Text; box.Close(); }, box => box != host);
                 send(control);

@@ -34,15 +34,15 @@ namespace Sollavo.TorreVex.Controls
         public event TextChangedEventHandler EmailAddressChanged;
 
         private readonly TableLayoutPanel m_layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2 };
-        private readonly TextBox m_from = new TextBox { Name = "txtFrom", Dock = DockStyle.Fill };
-        private readonly TextBox m_mailServer = new TextBox { Name = "txtMailServer", Dock = DockStyle.Fill };
+        private readonly TextBox m_from = new TextBox { Name = "txtEmailFrom", Dock = DockStyle.Fill };
+        private readonly TextBox m_mailServer = new TextBox { Name = "txtEmailMailServer", Dock = DockStyle.Fill };
         private readonly Label m_reasonLabel = new Label { Text = "Reason:", AutoSize = true };
-        private readonly ComboBox m_reason = new ComboBox { Name = "cboReason", DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-        private readonly TextBox m_message = new TextBox { Name = "txtMessage", Multiline = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
-        private readonly TextBox m_status = new TextBox { Name = "txtStatus", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
-        private readonly ListBox m_attachments = new ListBox { Name = "lstAttachments", Dock = DockStyle.Fill };
-        private readonly Button m_send = new Button { Name = "btnSend", Text = "Send" };
-        private readonly Button m_cancel = new Button { Name = "btnCancel", Text = "Cancel", Visible = false };
+        private readonly ComboBox m_reason = new ComboBox { Name = "cboEmailReason", DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
+        private readonly TextBox m_message = new TextBox { Name = "txtEmailMessage", Multiline = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+        private readonly TextBox m_status = new TextBox { Name = "txtEmailStatus", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+        private readonly ListBox m_attachments = new ListBox { Name = "lstEmailAttachments", Dock = DockStyle.Fill };
+        private readonly Button m_send = new Button { Name = "btnEmailSend", Text = "Send" };
+        private readonly Button m_cancel = new Button { Name = "btnEmailCancel", Text = "Cancel", Visible = false };
         private string m_logDirectoryName;
         private string m_loaderLogDirectoryName;
         private bool m_showCancelButton;
