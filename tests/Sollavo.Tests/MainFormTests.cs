@@ -34,6 +34,9 @@ namespace Sollavo.Tests
                 if (file.Item2 == null) File.Delete(file.Item1);
                 else File.WriteAllText(file.Item1, file.Item2);
             }
+            // A new process would load the settings singletons from these files.
+            AddinConfig.init();
+            RtdLocalConfig.init();
             MainForm form = new MainForm();
             form.Show();
             Application.DoEvents();
