@@ -60,6 +60,7 @@ namespace Sollavo.Tests
         [Fact]
         public void StartOpensThePreferencesScreenAndSwitchesScreens()
         {
+            File.Delete(Path.Combine(SettingsTests.ToolkitFolder, "Preferences.xml"));
             using (MainForm form = start())
             {
                 Assert.StartsWith("MITEZA Securities Finance Toolkit Admin Tool [Toolkit v", form.Text);
