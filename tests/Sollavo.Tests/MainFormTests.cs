@@ -228,6 +228,19 @@ namespace Sollavo.Tests
         }
 
         [Fact]
+        public void ClosingTheWindowFinalisesLogging()
+        {
+            string folder = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length);
+            Func<int> stops = () => Directory.Exists(folder)
+                ? Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories).Count(file => File.ReadAllText(file).Contains("Server Stopped")) : 0;
+            LoggingHelper.LogMessage("logging runs, as after any error");
+            int before = stops();
+            MainForm form = start();
+            form.Close();
+            Assert.Equal(before + 1, stops());
+        }
+
+        [Fact]
         public void IntegrationModeHidesCompressionProxyAndLiveHelp()
         {
             using (MainForm form = start(RtdConfig.Replace("<IsIntegrationMode>false", "<IsIntegrationMode>true")))
