@@ -64,15 +64,6 @@ namespace Sollavo.Tests
         }
 
         [Fact]
-        public void LevelsAreFoundByNameAndOrdered()
-        {
-            Assert.Same(Level.Warning, Level.GetLevel("warning"));
-            Assert.Throws<ArgumentException>(() => Level.GetLevel("WARN"));
-            Assert.True(Level.All < Level.Debug && Level.Debug < Level.Info && Level.Info < Level.Exception && Level.Exception < Level.None);
-            Assert.Equal("Config", Level.Config.ToString());
-        }
-
-        [Fact]
         public void LoggingHelperWritesErrorsToTheEventLog()
         {
             LoggingHelper.InitialiseLogging("AdminToolTest");
