@@ -167,6 +167,8 @@ namespace Sollavo.Tests
                     Assert.StartsWith("Testing the connection to " + service.Url, log.Text);
                     Assert.Contains("Connection test passed: 200 OK", log.Text);
                     Assert.True(find<Button>(form, "btnClear").Enabled && find<Button>(form, "btnCopy").Enabled && find<Button>(form, "btnSaveMessage").Enabled);
+                    find<Button>(form, "btnCopy").PerformClick();
+                    Assert.Equal(log.Text, Clipboard.GetText());
                     find<Button>(form, "btnClear").PerformClick();
                     Assert.Equal("", log.Text);
                     Assert.False(find<Button>(form, "btnCopy").Enabled);
