@@ -64,6 +64,17 @@ namespace Sollavo.Tests
         }
 
         [Fact]
+        public void RtdRefreshKeepsTheApplicationNameWhenASinkIsAdded()
+        {
+            RtdLogging log = new RtdLogging("Admin", true, "Warning", false, null, "RefreshLogs");
+            log.ServerEventLogEnabled = true;
+            log.RefreshLoggers();
+            log.Log(Level.Warning, "after refresh");
+            log.Close();
+            Assert.Contains(logLines(log), line => line.EndsWith("[WARNING] [Admin] after refresh"));
+        }
+
+        [Fact]
         public void LoggingHelperWritesErrorsToTheEventLog()
         {
             LoggingHelper.InitialiseLogging("AdminToolTest");
@@ -71,11 +82,30 @@ namespace Sollavo.Tests
             LoggingHelper.LogMessage(Level.Warning, "{0} warning", "formatted");
             LoggingHelper.FinaliseLogging();
 
-            string folder = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length);
-            string[] entries = Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText).ToArray();
+            string[] entries = eventLogEntries();
             Assert.Contains(entries, entry => entry.Contains("Source: AdminToolTest") && entry.Contains("EntryType: 1") && entry.Contains("event log check"));
             Assert.Contains(entries, entry => entry.Contains("[WARNING] formatted warning"));
             Assert.Contains(entries, entry => entry.Contains("Server Stopped"));
+        }
+    
+        [Fact]
+        public void RefreshKeepsTheEventLogger()
+        {
+            LoggingHelper.InitialiseLogging("RefreshedLogTest");
+            LoggingHelper.Logger.RefreshLoggers();
+            Assert.True(LoggingHelper.Logger.LoggingEnabled);
+            LoggingHelper.LogMessage(Level.Warning, "after refresh");
+            LoggingHelper.FinaliseLogging();
+
+            string[] entries = eventLogEntries().Where(entry => entry.Contains("Source: RefreshedLogTest")).ToArray();
+            Assert.Contains(entries, entry => entry.Contains("after refresh"));
+            Assert.Contains(entries, entry => entry.Contains("Server Stopped"));
+        }
+
+        static string[] eventLogEntries()
+        {
+            string folder = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length);
+            return Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText).ToArray();
         }
     }
 }

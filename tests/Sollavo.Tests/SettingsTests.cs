@@ -48,7 +48,7 @@ namespace Sollavo.Tests
         }
 
         [Fact]
-        public void PreferencesAreSavedLoadedAndGiveTheHelpUrl()
+        public void PreferencesAreSavedAndLoaded()
         {
             string file = Path.Combine(ToolkitFolder, "Preferences.xml");
             if (File.Exists(file)) File.Delete(file);
@@ -68,9 +68,15 @@ namespace Sollavo.Tests
             Assert.Equal("smtp.example:2525", preferences.MailServer);
             Assert.Equal("other.mail.example", preferences.AddinConfigMailServer);
             Assert.True(MessageHelper.IsMessageSuppressed(preferences.SuppressedMessages, MessageHelper.SuppressableMessages.Offline));
+        }
 
-            preferences.HelpUrl = " https://livechat.example/chat";
-            Assert.Equal(" https://livechat.example/chat?buttonOrigin=MSF&suppliedEmail=ann%40fund.example&suppliedProduct=SFT", preferences.GetHelpUrl("ann@fund.example"));
+        [Fact]
+        public void HelpUrlGetsTheLiveChatQueryOnce()
+        {
+            Preferences preferences = new Preferences { HelpUrl = " https://livechat.example/chat" };
+            Assert.Equal("https://livechat.example/chat?buttonOrigin=MSF&suppliedEmail=ann%40fund.example&suppliedProduct=SFT", preferences.GetHelpUrl("ann@fund.example"));
+            preferences.HelpUrl = "https://livechat.example/chat?buttonOrigin=MSF&id=2&suppliedProduct=SFT";
+            Assert.Equal("https://livechat.example/chat?id=2&buttonOrigin=MSF&suppliedEmail=&suppliedProduct=SFT", preferences.GetHelpUrl());
             preferences.HelpUrl = "https://help.example/page?id=1";
             Assert.Equal("https://help.example/page?id=1", preferences.GetHelpUrl("ann@fund.example"));
             preferences.HelpUrl = null;

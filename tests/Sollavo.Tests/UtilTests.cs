@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -143,6 +144,25 @@ namespace Sollavo.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void ColumnInsertShiftsEachRowThatGetsAValue()
+        {
+            string saved = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
+            IExcelInterface excel = ExcelFactory.GetInstance().CreateNewSpreadsheet();
+            excel.SetRowValues("Sheet1", 7, new List<string> { "p", "q" });
+            excel.SetRowValues("Sheet1", 8, new List<string> { "r" });
+            excel.SetColumnValues("Sheet1", 0, new List<string> { "n1", "n2" }, 7, true);
+            excel.Save(saved);
+            using (FileStream stream = File.OpenRead(saved))
+            {
+                ISheet sheet = new HSSFWorkbook(stream).GetSheet("Sheet1");
+                Func<int, string[]> row = index => Enumerable.Range(0, sheet.GetRow(index).LastCellNum).Select(column => sheet.GetRow(index).GetCell(column)?.StringCellValue).ToArray();
+                Assert.Equal(new[] { "n1", "p", "q" }, row(7));
+                Assert.Equal(new[] { "n2", "r" }, row(8));
+            }
+            File.Delete(saved);
         }
 
         [Fact]

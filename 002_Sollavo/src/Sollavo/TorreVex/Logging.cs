@@ -95,9 +95,8 @@ namespace Sollavo.TorreVex
 
         public void RefreshLoggers()
         {
-            // Because createLogger returns null once a logger was made, this call leaves the field
-            // null and disables logging.
-            this.m_logger = this.createLogger();
+            // createLogger returns null once a logger was made, so the existing logger is kept.
+            this.m_logger = this.createLogger() ?? this.m_logger;
 
             // Sets logger settings.
             if (this.m_logger != null)

@@ -525,6 +525,8 @@ namespace Sollavo.TorreVex
 
             if (m_logger != null)
             {
+                // A new composite logger needs context for the {property(appName)} token too.
+                m_logger.IsContextEnabled = true;
                 // Levels are worked out again from the current server and local settings, so
                 // changing the Server* properties and then calling this method takes effect.
                 CompositeLogger cp = m_logger as CompositeLogger;

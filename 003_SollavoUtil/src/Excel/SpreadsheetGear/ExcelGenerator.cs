@@ -206,12 +206,12 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
             else
                 throw new ExcelException("Invalid worksheet name");
 
-            // Inserts one cell at the start cell for each value, shifting that row's existing
-            // cells right. All writes happen after the inserts.
+            // Inserts one cell at the column in each row that gets a value, shifting that row's
+            // existing cells right. All writes happen after the inserts.
             if (insert)
-                foreach (string value in values)
+                for (int insertRow = startRow; insertRow < startRow + values.Count; insertRow++)
                 {
-                    sheet.Range[startRow, column].Insert(InsertShiftDirection.Right);
+                    sheet.Range[insertRow, column].Insert(InsertShiftDirection.Right);
                 }
 
             int curRow = startRow;

@@ -370,11 +370,10 @@ namespace Sollavo.TorreVex.DataModel
                     queryToAppend.Add("buttonOrigin", "MSF");
                     queryToAppend.Add("suppliedEmail", email);
                     queryToAppend.Add("suppliedProduct", "SFT");
+                    return URLPath.AppendQueryToUrl(helpUrlToCheck, queryToAppend);
                 }
             }
 
-            // The untrimmed HelpUrl is passed on, so the trimmed and cleaned copy is used only for
-            // the check.
             return URLPath.AppendQueryToUrl(this.HelpUrl, queryToAppend);
         }
     }
