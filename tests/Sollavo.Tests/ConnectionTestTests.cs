@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Windows.Forms;
 using DataService;
 using Microsoft.Win32;
 using Sollavo.TorreVex;
@@ -132,6 +134,37 @@ namespace Sollavo.Tests
                 List<string> log = run(false);
                 Assert.Contains("Start: Compression doesn't appear to be working. Disabling compression and retrying!", log);
                 Assert.Equal("End: Connection test passed: 200 OK", log.Last());
+            }
+        }
+
+        [Fact]
+        public void PromptedCredentialsGoToTheSystemProxy()
+        {
+            IWebProxy system = WebRequest.DefaultWebProxy;
+            int replies = 0;
+            using (TestHttpServer proxy = new TestHttpServer(request => replies++ == 0
+                ? "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
+                : TestHttpServer.Reply(200, "OK")))
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://" + proxy.Address);
+                settings("http://api.invalid/TalvelixApi/").EnableLanOverride = false;
+                Dialogs.AnswerWhenShown<ProxyCredentials>(prompt =>
+                {
+                    prompt.Controls["txtUserName"].Text = "ann";
+                    ((Button)prompt.Controls["btnOK"]).PerformClick();
+                });
+                try
+                {
+                    List<string> log = run(false);
+                    Assert.Contains("Start: Proxy Authentication Required", log);
+                    Assert.Equal("End: Connection test passed: 200 OK", log.Last());
+                    Assert.Equal(2, proxy.Requests.Count);
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = system;
+                    AppDomain.CurrentDomain.SetData("PROXY_CREDENTIALS", null);
+                }
             }
         }
 

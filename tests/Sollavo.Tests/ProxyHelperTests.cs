@@ -85,6 +85,12 @@ namespace Sollavo.Tests
                 ProxyHelper helper = new ProxyHelper(data => { throw new WebException("The remote server returned an error: (404) Not Found."); }, settings);
                 Assert.Equal(ProxyHelper.ApiWebServiceProxyType.Default, helper.CurrentProxyType);
                 Assert.Throws<ProxyConnectionException>(() => helper.InitialiseConnection(null));
+
+                settings.EnableLanOverride = settings.EnableManualProxy = true;
+                settings.HttpProxyAddress = broken.Address + ";" + broken.Address;
+                helper = new ProxyHelper(data => { throw new WebException("The remote server returned an error: (502) Bad Gateway."); }, settings);
+                Assert.Throws<ProxyConnectionException>(() => helper.InitialiseConnection(null));
+                Assert.Throws<ProxyConnectionException>(() => helper.InitialiseConnection(null));
             }
         }
 

@@ -18,7 +18,8 @@ namespace Sollavo.Tests
             string file = RtdLocalConfig.GetFileName();
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<RtdLocalConfig xml:space=\"preserve\">\n" +
                 "\t<!-- the data service -->\n\t<ApiUrl>http://localhost/TalvelixApi</ApiUrl>\n\t<ApiVersion>1.1</ApiVersion>\n" +
-                "\t<LogFileEnabled>true</LogFileEnabled>\n\t<EnableManualProxy>true</EnableManualProxy>\n\t<IsIntegrationMode>true</IsIntegrationMode>\n</RtdLocalConfig>\n");
+                "\t<LogFileEnabled>true</LogFileEnabled>\n\t<EnableManualProxy>true</EnableManualProxy>\n\t<IsIntegrationMode>true</IsIntegrationMode>\n" +
+                "\t<QueryBatchSize>500</QueryBatchSize>\n\t<QueryTimeout>30</QueryTimeout>\n</RtdLocalConfig>\n");
             try
             {
                 Assert.True(RtdLocalConfig.init());
@@ -27,6 +28,8 @@ namespace Sollavo.Tests
                 Assert.True(config.LogFileEnabled);
                 Assert.True(config.IsIntegrationMode);
                 Assert.Equal("Info", config.LogFileLevel);
+                Assert.Equal(500, config.QueryBatchSize);
+                Assert.Equal(30, config.QueryTimeout);
 
                 config.ApiUrl = "http://127.0.0.1:8080/TalvelixApi";
                 config.EnableHttpCompression = true;
@@ -104,13 +107,14 @@ namespace Sollavo.Tests
             SharedData data = new SharedData();
             data.IsLoggedIn = true;
             data.UserName = "ann";
-            data.Permissions = new List<string> { "Internal" };
+            data.Permissions = new[] { "Internal" };
             data.LoggedInUserEmail = "ann@fund.example";
 
             SharedData read = SharedData.DeserializeFromXml();
             Assert.True(read.IsLoggedIn);
             Assert.Equal("ann", read.UserName);
             Assert.Equal("ann@fund.example", read.LoggedInUserEmail);
+            Assert.True(read.IsInternalUser);
 
             data.IsLoggedIn = false;
             Assert.Equal("", SharedData.DeserializeFromXml().UserName);

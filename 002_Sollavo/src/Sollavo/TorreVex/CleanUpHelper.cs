@@ -331,8 +331,14 @@ namespace Sollavo.TorreVex
                             var proxy = (DomainProxy)newDomain.CreateInstanceAndUnwrap(
                                 Assembly.GetExecutingAssembly().FullName,
                                 typeof(DomainProxy).FullName);
-                            proxy.UnregisterAssembly(componentPath);
-                            AppDomain.Unload(newDomain);
+                            try
+                            {
+                                proxy.UnregisterAssembly(componentPath);
+                            }
+                            finally
+                            {
+                                AppDomain.Unload(newDomain);
+                            }
                         }
                         // Found is set even in test mode, so the caller reports the related
                         // registry removal too.
@@ -384,10 +390,10 @@ namespace Sollavo.TorreVex
                     notifyCallerOfAction(string.Format("User file is preserved: {0}", file), DataModel.MessageType.INFO);
                 }
             }
-            // A folder is only removed once it holds no files, so preserved user files keep their
-            // folder. In test mode nothing is deleted, so only folders that were already empty are
-            // reported.
-            if (Directory.GetFiles(folderName).Length == 0)
+            // A folder is only removed once it holds no files or folders, so preserved user files
+            // keep their folder and its parents. In test mode nothing is deleted, so only folders
+            // that were already empty are reported.
+            if (Directory.GetFileSystemEntries(folderName).Length == 0)
             {
                 notifyCallerOfAction(String.Format("Deleting folder: {0}", folderName), DataModel.MessageType.INFO);
                 if (!isTestMode)
@@ -621,7 +627,8 @@ namespace Sollavo.TorreVex
                     {
                         deleteRegistrySubKey(userKey, REG_KEY_GARRALIN_CALDERA, isTestMode);
                     }
-                    using (var userProductsKey = Registry.Users.OpenSubKey(subKeyName).OpenSubKey(REG_KEY_MS_INSTALLER_PRODUCTS, !isTestMode))
+                    using (var userHiveKey = Registry.Users.OpenSubKey(subKeyName))
+                    using (var userProductsKey = userHiveKey.OpenSubKey(REG_KEY_MS_INSTALLER_PRODUCTS, !isTestMode))
                     {
                         deleteProductsSubKey(userProductsKey, isTestMode);
                     }
@@ -661,13 +668,17 @@ namespace Sollavo.TorreVex
                     {
                         // Each UserData child is scanned without forcing parent deletion. Only
                         // product-code values and subkeys named by a product code are removed.
-                        var productsKey = winInstallerUserDataKey.OpenSubKey(n, false);
-                        if (productsKey != null)
+                        using (var productsKey = winInstallerUserDataKey.OpenSubKey(n, false))
                         {
-                            foreach (var subKeyName in productsKey.GetSubKeyNames())
+                            if (productsKey != null)
                             {
-                                var userProductsKey = productsKey.OpenSubKey(subKeyName, !isTestMode);
-                                deleteCodeValues(isTestMode, m_localMachineProductCodeKeyNames, userProductsKey);
+                                foreach (var subKeyName in productsKey.GetSubKeyNames())
+                                {
+                                    using (var userProductsKey = productsKey.OpenSubKey(subKeyName, !isTestMode))
+                                    {
+                                        deleteCodeValues(isTestMode, m_localMachineProductCodeKeyNames, userProductsKey);
+                                    }
+                                }
                             }
                         }
                     }
@@ -769,6 +780,7 @@ namespace Sollavo.TorreVex
                             }
                         }
                     }
+                    key.Close();
                 }
             }
         }
@@ -839,13 +851,19 @@ namespace Sollavo.TorreVex
                 {
                     // Checking first makes an absent key a silent no-op, because DeleteSubKeyTree
                     // throws on a missing key.
-                    if (subKey.OpenSubKey(deletionSubKeyName, !isTestMode) != null)
+                    var deletionKey = subKey.OpenSubKey(deletionSubKeyName, !isTestMode);
+                    if (deletionKey != null)
                     {
+                        deletionKey.Close();
                         if (!isTestMode)
                         {
                             subKey.DeleteSubKeyTree(deletionSubKeyName);
                         }
                         notifyCallerOfRegistryKeyRemoval(string.Format(@"{0}\{1}", subKey.Name, deletionSubKeyName));
+                    }
+                    if (subKey != key)
+                    {
+                        subKey.Close();
                     }
                 }
             }
@@ -879,9 +897,9 @@ namespace Sollavo.TorreVex
                         if (entryType == XllEntryType.Options)
                         {
                             string[] valueNames = key.GetValueNames();
-                            // Sorting keeps the kept OPEN entries in name order, so renumbering
-                            // them keeps their relative load order.
-                            Array.Sort(valueNames);
+                            // Sorting by length and then name keeps the kept OPEN entries in number
+                            // order (OPEN2 before OPEN10), so renumbering keeps their load order.
+                            Array.Sort(valueNames, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.Compare(a, b, StringComparison.OrdinalIgnoreCase));
                             List<string> retainedValues = new List<string>();
                             List<string> retainedNames = new List<string>();
                             // check the values to see if any are the toolkit's .xll entries

@@ -64,8 +64,7 @@ namespace Sollavo.TorreVex
         private RtdLocalConfig m_rtdLocalConfig;
         private string[] m_addresses;
         /// <summary>
-        /// Index into m_addresses. It is never reset, so a second SetupProxy on the same instance
-        /// starts from where failover stopped, and it can already equal the array length.
+        /// Index into m_addresses. SetupProxy resets it, so each setup starts from the first address.
         /// </summary>
         private int m_addressPosition;
         private Caldera.ShellHandler.RtdLoginFactory m_loginFactory;
@@ -341,6 +340,7 @@ namespace Sollavo.TorreVex
         }
         public void SetupProxy()
         {
+          m_addressPosition = 0;
           if (m_rtdLocalConfig.IsIntegrationMode) {
             setUpGARRALINCalderaProxy();
             return;
@@ -443,6 +443,7 @@ namespace Sollavo.TorreVex
                                 // next address, create new WebProxy.
                                 OnLogMessage(Level.Info, string.Format("Set failover proxy Address {0}", m_addresses[m_addressPosition]));
                                 Proxy = new WebProxy(m_addresses[m_addressPosition]);
+                                getStoredCredentials();
                             }
                             // go again with this...
                             m_currentState = ApiWebServiceInitState.FailOver;
@@ -536,6 +537,7 @@ namespace Sollavo.TorreVex
                 m_proxyDomain = m_proxyUser = m_proxyPassword = null;
                 message = string.Format("Dialog for prompted credentials was cancelled");
             }
+            pc.Dispose();
             OnLogMessage(Level.Info, message);
             return result;
         }
@@ -567,8 +569,9 @@ namespace Sollavo.TorreVex
         }
 
         /// <summary>
-        /// Credentials are registered for the current ProxyAddress only. With an empty user name,
-        /// the default credentials are used and nothing is stored.
+        /// Credentials are registered for the current ProxyAddress only, on Proxy or, while it is
+        /// null, on the system default proxy that ProxyAddress falls back to. With an empty user
+        /// name, the default credentials are used and nothing is stored.
         /// </summary>
         private void setCredentials(string userName, string password, string domain)
         {
@@ -592,7 +595,7 @@ namespace Sollavo.TorreVex
                     NetworkCredential ntlmnc = new NetworkCredential(userName, password, domain);
                     cc.Add(uri, "NTLM", ntlmnc);
 
-                    Proxy.Credentials = cc;
+                    (Proxy ?? GetDefaultWebProxy).Credentials = cc;
 
                     // try to store them for the life of the application context
                     // we don't really mind if it fails.
@@ -610,7 +613,7 @@ namespace Sollavo.TorreVex
                 else
                 {
                     OnLogMessage(Level.Warning, "Setting the default credentials as user name is empty");
-                    Proxy.Credentials = CredentialCache.DefaultCredentials;
+                    (Proxy ?? GetDefaultWebProxy).Credentials = CredentialCache.DefaultCredentials;
                 }
             }
             else

@@ -187,11 +187,12 @@ namespace Sollavo.TorreVex {
 
         public int QueryBatchSize {
             get { return m_queryBatchSize; }
+            set { m_queryBatchSize = value; }
         }
 
         public int QueryTimeout {
             get { return m_queryTimeout; }
-
+            set { m_queryTimeout = value; }
         }
 
         #endregion

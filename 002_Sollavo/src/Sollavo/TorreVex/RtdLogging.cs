@@ -631,8 +631,8 @@ namespace Sollavo.TorreVex
                     else
                         logger = m_logger;
 
-                    // Open is called on the old logger, not on the new composite or new sink.
-                    m_logger.Open();
+                    // The logger in use from now on is opened, so a new composite and sink are too.
+                    logger.Open();
                 }
                 else // m_logger is null
                 {

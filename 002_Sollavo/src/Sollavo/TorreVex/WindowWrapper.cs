@@ -29,7 +29,10 @@ namespace Sollavo.TorreVex
                 {
                     // MainWindowHandle is IntPtr.Zero when the process has no visible main window,
                     // so callers can get a wrapper around a zero handle rather than null.
-                    return new WindowWrapper(Process.GetCurrentProcess().MainWindowHandle);
+                    using (Process process = Process.GetCurrentProcess())
+                    {
+                        return new WindowWrapper(process.MainWindowHandle);
+                    }
                 }
                 catch (Exception)
                 {

@@ -88,9 +88,9 @@ namespace Sollavo.TorreVex.DataModel
                 try
                 {
                     // load replaces the instance; if it fails the defaults from the constructor
-                    // stay and are saved.
-                    s_instance = (Preferences)s_instance.load();
+                    // stay, and the file is not saved over.
                     preferenceFileExists = true;
+                    s_instance = (Preferences)s_instance.load();
                 }
                 catch { }
             }

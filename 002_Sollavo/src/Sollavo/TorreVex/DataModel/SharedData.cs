@@ -112,9 +112,9 @@ namespace Sollavo.TorreVex.DataModel
 
         /// <summary>
         /// Only permissions granted as true are listed, so a denied entry is dropped on the next
-        /// save and load.
+        /// save and load. An array, so that loading the file hands the read entries to the setter.
         /// </summary>
-        public List<string> Permissions
+        public string[] Permissions
         {
             get
             {
@@ -128,7 +128,7 @@ namespace Sollavo.TorreVex.DataModel
                     }
                 }
 
-                return permissionsList;
+                return permissionsList.ToArray();
             }
             // This setter does not save, unlike the other setters, so the file changes only on the
             // next save.

@@ -45,6 +45,7 @@ namespace Sollavo.TorreVex.ErrorHandler
             {
                 // A logging failure is swallowed so it cannot stop the dialog from showing or
                 // throw a second exception back to the caller.
+                LoggingHelper.LogMessage(NSpring.Logging.Level.Exception, logText);
                 LoggingHelper.LogError(exception);
             }
             catch (Exception exe)
