@@ -75,12 +75,17 @@ namespace Sollavo.Tests
             DateRangeSet left = whole - holes;
             Assert.Equal("[2021-03-13 - 2021-03-19][2021-03-01 - 2021-03-09]", left.ToString(null, null));
             Assert.Equal(whole, left + holes);
-            Assert.Same(DateRangeSet.Empty, holes - whole);
+            DateRangeSet none = holes - whole;
+            none.Add(D(3, 1));
+            Assert.Empty(DateRangeSet.Empty);
             Assert.Equal(whole, whole - DateRangeSet.Empty);
 
             DateRangeSet inter = DateRangeSet.Intersection(left, new DateRange(D(3, 5), D(3, 15)));
             Assert.Equal("[2021-03-13 - 2021-03-15][2021-03-05 - 2021-03-09]", inter.ToString(null, null));
-            Assert.Same(DateRangeSet.Empty, DateRangeSet.Intersection(left, new DateRange(D(4, 1), D(4, 2))));
+            none = DateRangeSet.Intersection(left, new DateRange(D(4, 1), D(4, 2)));
+            Assert.Empty(none);
+            none.Add(D(3, 1));
+            Assert.Empty(DateRangeSet.Empty);
         }
 
         [Fact]

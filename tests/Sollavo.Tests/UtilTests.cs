@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -26,6 +27,13 @@ namespace Sollavo.Tests
         Blue
     }
 
+    public enum Size
+    {
+        Small = 1,
+        Little = 1,
+        Large
+    }
+
     public class UtilTests
     {
         [Fact]
@@ -35,6 +43,8 @@ namespace Sollavo.Tests
             Colour value;
             Assert.False(EnumParser<Colour>.TryParse("Purple", out value));
             Assert.Throws<KeyNotFoundException>(() => EnumParser<Colour>.Parse("Purple"));
+            Assert.Equal(Size.Little, EnumParser<Size>.Parse("little"));
+            Assert.Equal(Size.Large, EnumParser<Size>.Parse("Large"));
 
             Assert.Equal("Red", EnumUtil.GetEnumDesc(Colour.Red));
             Assert.Equal("Crimson", EnumUtil.GetEnumDesc(Colour.Red, 1));
@@ -182,6 +192,14 @@ namespace Sollavo.Tests
             Assert.True(visible.IsClientFriendly);
             Assert.Equal(UserVisibleExceptionType.javaScriptCall, visible.Type);
             Assert.Equal(UserVisibleExceptionType.none, new UserVisibleException("Shown").Type);
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, new UserVisibleException("Shown", "close()"));
+                stream.Position = 0;
+                UserVisibleException copy = (UserVisibleException)new BinaryFormatter().Deserialize(stream);
+                Assert.Equal("close()", copy.StringType);
+                Assert.Equal(UserVisibleExceptionType.javaScriptCall, copy.Type);
+            }
 
             Assert.Equal(6, new AuthenticationException().ExceptionCode);
             Assert.Equal("Incorrect login details supplied", new AuthenticationException().Message);

@@ -72,16 +72,20 @@ namespace Sollavo.Util.BaseTypes
         public static DateRangePeriod Parse(TimeSpan ts)
         {
             // Lookup is by amount and quantum, not by name. "1 Q" finds OneQuarter, but "3 M"
-            // finds ThreeMonths, even though both cover three months.
-            for (int i = 0; i < s_chartPeriods.Count; i++)
+            // finds ThreeMonths, even though both cover three months. The lock makes the lookup and
+            // the creation one step, so two threads cannot both create the same span.
+            lock ( s_chartPeriods )
             {
-                DateRangePeriod p = (DateRangePeriod)s_chartPeriods[i];
-                if (p.Span.Equals(ts)) return p;
+                for (int i = 0; i < s_chartPeriods.Count; i++)
+                {
+                    DateRangePeriod p = (DateRangePeriod)s_chartPeriods[i];
+                    if (p.Span.Equals(ts)) return p;
+                }
+                // An unmatched span gets a new instance named by TimeSpan.ToString, e.g. "7 Days".
+                // The constructor registers it in the shared list, so later lookups of the same
+                // span reuse it.
+                return new DateRangePeriod(ts);
             }
-            // An unmatched span gets a new instance named by TimeSpan.ToString, e.g. "7 Days". The
-            // constructor registers it in the shared list, so later lookups of the same span reuse
-            // it.
-            return new DateRangePeriod(ts);
         }
 
         public const string ONE_DAY = "One Day";

@@ -486,9 +486,8 @@ namespace Sollavo.Util.BaseTypes
 				}
 				if (result2 != DateRange.NullRange) result.Add(result2, true);
 			}
-			// An empty result is the shared static Empty instance, not a new set. Adding to it
-			// would change Empty for every user.
-			if (result.Count == 0) return DateRangeSet.Empty;
+			// An empty result is a copy of Empty, so adding to it leaves the shared Empty alone.
+			if (result.Count == 0) return DateRangeSet.Empty.Clone() as DateRangeSet;
 			else return result;
 		}
 
@@ -537,7 +536,7 @@ namespace Sollavo.Util.BaseTypes
 					final.Add(parts, true);
 				}
 			}
-			if (final.Count == 0) return DateRangeSet.Empty;
+			if (final.Count == 0) return DateRangeSet.Empty.Clone() as DateRangeSet;
 			else return final;
 
 		}

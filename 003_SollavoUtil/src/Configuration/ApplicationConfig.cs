@@ -165,7 +165,8 @@ namespace Sollavo.Util.Configuration
       // Walks upward one parent per call from the start directory and stops at the first
       // EnvironmentIdentificationConfig.xml. For example, starting at C:\app\web\bin with topDir
       // C:\app, it checks bin, then web, then app, then throws. topDir must be an ancestor written
-      // as DirectoryInfo gives it, with no trailing separator, or the check passes it by.
+      // as DirectoryInfo gives it, with no trailing separator, or the walk passes it by and throws
+      // at the root.
       var environmentIdentificationConfigPath = Path.Combine(environmentIdentificationConfigDirectory, "EnvironmentIdentificationConfig.xml");
       if (File.Exists(environmentIdentificationConfigPath))
       {
@@ -174,7 +175,7 @@ namespace Sollavo.Util.Configuration
         // Replaces the shared instance, so the last call wins. The namespace may be null.
         ConfigEnvironment.Instance = new ConfigEnvironment(environmentIdentificationConfig, environmentNamespace);
       }
-      else if(!environmentIdentificationConfigDirectory.Equals(topDir, System.StringComparison.InvariantCultureIgnoreCase))
+      else if(!environmentIdentificationConfigDirectory.Equals(topDir, System.StringComparison.InvariantCultureIgnoreCase) && Directory.GetParent(environmentIdentificationConfigDirectory) != null)
       {
         var directory = new DirectoryInfo(environmentIdentificationConfigDirectory);
         initialiseEnvironmentConfig(directory.Parent.FullName, topDir, applicationRootDir, environmentNamespace);

@@ -31,15 +31,18 @@ namespace Sollavo.Util.Enums
                 {
                     if (s_mapping == null)
                     {
-                        s_mapping = new Dictionary<string, T>(StringComparer.OrdinalIgnoreCase);
-                        foreach (object enumValue in Enum.GetValues(enumtype))
+                        // The map is filled before it is published, so no other thread sees it
+                        // half built.
+                        Dictionary<string, T> mapping = new Dictionary<string, T>(StringComparer.OrdinalIgnoreCase);
+                        foreach (string enumName in Enum.GetNames(enumtype))
                         {
-                            // Add throws ArgumentException on a repeated key. That happens when
-                            // two members share a value (both ToString to the same name) or when
-                            // names differ only in case. Only names are keys, so numeric strings
-                            // never match. A non-enum T makes GetValues throw.
-                            s_mapping.Add(enumValue.ToString(), (T)enumValue);
+                            // Every member name is a key, also where two members share a value;
+                            // of names that differ only in case, the last wins. Only names are
+                            // keys, so numeric strings never match. A non-enum T makes GetNames
+                            // throw.
+                            mapping[enumName] = (T)Enum.Parse(enumtype, enumName);
                         }
+                        s_mapping = mapping;
                     }
 
                 }

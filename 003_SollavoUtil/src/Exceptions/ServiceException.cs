@@ -262,7 +262,7 @@ namespace Sollavo.Util.Exceptions
         /// 
         /// This is required by interface
         /// </summary>
-        protected ServiceException(SerializationInfo info, StreamingContext context)
+        protected ServiceException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
             // The key must match the one written in GetObjectData.
             m_message = (string)info.GetValue("m_message", typeof(string));
@@ -292,6 +292,18 @@ namespace Sollavo.Util.Exceptions
         /// </summary>
         protected UserVisibleException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            m_string = info.GetString("m_string");
+            m_type = (UserVisibleExceptionType)info.GetValue("m_type", typeof(UserVisibleExceptionType));
+        }
+
+        /// <summary>
+        /// Writes the callback and its type beside the base state.
+        /// </summary>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("m_string", m_string);
+            info.AddValue("m_type", m_type);
+            base.GetObjectData(info, context);
         }
 
         public UserVisibleException(string message)
