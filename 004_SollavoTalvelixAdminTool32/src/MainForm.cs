@@ -743,11 +743,11 @@ namespace Sollavo.TalvelixAdminTool32
                 RtdLocalConfig.Instance.ApiUrl = txtApiUrl.Text;
                 RtdLocalConfig.Instance.EnableHttpCompression = chkEnableHttpCompression.Checked;
                 RtdLocalConfig.Instance.EventLogEnabled = chkEventLogEnabled.Checked;
-                // Both level combos need a selected item, because it is cast to Level and its Name
-                // is stored. A blank level string in the config leaves nothing selected.
-                RtdLocalConfig.Instance.LogEventLogLevel = ((NSpring.Logging.Level)cboLogEventLogLevel.SelectedItem).Name;
+                // The selected Level's Name is stored. A blank level string in the config leaves
+                // nothing selected, and then the config keeps its level.
+                RtdLocalConfig.Instance.LogEventLogLevel = ((NSpring.Logging.Level)cboLogEventLogLevel.SelectedItem)?.Name ?? RtdLocalConfig.Instance.LogEventLogLevel;
                 RtdLocalConfig.Instance.LogFileEnabled = chkLogFileEnabled.Checked;
-                RtdLocalConfig.Instance.LogFileLevel = ((NSpring.Logging.Level)cboLogFileLevel.SelectedItem).Name;
+                RtdLocalConfig.Instance.LogFileLevel = ((NSpring.Logging.Level)cboLogFileLevel.SelectedItem)?.Name ?? RtdLocalConfig.Instance.LogFileLevel;
                 RtdLocalConfig.Instance.EnableLanOverride = chkOverrideLanSettings.Checked;
                 RtdLocalConfig.Instance.EnableManualPac = radManualPac.Checked;
                 RtdLocalConfig.Instance.EnableManualProxy = radManualProxy.Checked;
@@ -795,7 +795,7 @@ namespace Sollavo.TalvelixAdminTool32
         private void setConnectionTestState(bool running)
         {
             pbRunning.Visible = running;
-            btnRunTest.Enabled = !running;
+            btnRunTest.Enabled = btnRunQuickTest.Enabled = !running;
             // Clear, Copy and Save are enabled only when no test is running and the log has text.
             btnSaveMessage.Enabled = btnClear.Enabled = btnCopy.Enabled = !running && !String.IsNullOrEmpty(txtMessage.Text);
         }

@@ -120,7 +120,7 @@ namespace Sollavo.Tests
         [Fact]
         public void RtdConfigIsSavedKeepingItsLayout()
         {
-            using (MainForm form = start())
+            using (MainForm form = start(RtdConfig.Replace("<LogEventLogLevel>Exception", "<LogEventLogLevel>")))
             {
                 find<RibbonButton>(form, "rbRtdConfig").PerformClick();
                 find<TextBox>(form, "txtApiUrl").Text = "http://127.0.0.1:9000/TalvelixApi/";
@@ -138,6 +138,7 @@ namespace Sollavo.Tests
             Assert.Contains("<EnableManualProxy>true</EnableManualProxy>", saved);
             Assert.Contains("<EnableNoProxy>false</EnableNoProxy>", saved);
             Assert.Contains("<HttpProxyAddress>127.0.0.1:3128</HttpProxyAddress>", saved);
+            Assert.Contains("<LogEventLogLevel></LogEventLogLevel>", saved);
             using (MainForm form = start(File.ReadAllText(RtdLocalConfig.GetFileName())))
             {
                 Assert.Equal("http://127.0.0.1:9000/TalvelixApi/", find<TextBox>(form, "txtApiUrl").Text);
