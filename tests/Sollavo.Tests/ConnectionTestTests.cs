@@ -143,7 +143,7 @@ namespace Sollavo.Tests
             IWebProxy system = WebRequest.DefaultWebProxy;
             int replies = 0;
             using (TestHttpServer proxy = new TestHttpServer(request => replies++ == 0
-                ? "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
+                ? TestHttpServer.ProxyAuthenticationRequired
                 : TestHttpServer.Reply(200, "OK")))
             {
                 WebRequest.DefaultWebProxy = new WebProxy("http://" + proxy.Address);

@@ -183,8 +183,7 @@ namespace Sollavo.Tests
         public void ProxyAuthenticationPromptsAndStopsWhenCancelled()
         {
             string asked = null;
-            using (TestHttpServer proxy = new TestHttpServer(request =>
-                "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"))
+            using (TestHttpServer proxy = new TestHttpServer(request => TestHttpServer.ProxyAuthenticationRequired))
             {
                 Dialogs.AnswerWhenShown<ProxyCredentials>(prompt =>
                 {

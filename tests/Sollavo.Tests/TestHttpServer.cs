@@ -30,6 +30,11 @@ namespace Sollavo.Tests
 
         public string Address => "127.0.0.1:" + Port;
 
+        /// <summary>
+        /// A proxy's answer asking for Basic credentials.
+        /// </summary>
+        public const string ProxyAuthenticationRequired = "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n";
+
         public static string Reply(int status, string reason, string body = "")
         {
             return string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: text/plain\r\nContent-Length: {2}\r\nConnection: close\r\n\r\n{3}", status, reason, Encoding.ASCII.GetByteCount(body), body);
