@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 ./setup.sh
 dotnet build Sollavo.sln
 export MONO_IOMAP=all
-cd 004_SollavoTalvelixAdminTool32/bin/Debug/net48
+cd Sollavo.TalvelixAdminTool32/bin/Debug/net48
 if [ -n "$DISPLAY" ]; then
   exec mono Sollavo.TalvelixAdminTool32.exe
 else
