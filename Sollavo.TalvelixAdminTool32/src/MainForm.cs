@@ -31,7 +31,7 @@ namespace Sollavo.TalvelixAdminTool32
         const string TOOLKIT_INSTALL_URL = @"http://www.toolkit-vendor.example/toolkitinstall";
 
         const string TIP_RTD_CONFIG_BUTTON = "Make and test changes to the rtdlocal_config.xml file";
-        const string TIP_ADDIN_CONFIG_BUTTONN = "Make changes to the addin_config.xml file";
+        const string TIP_ADDIN_CONFIG_BUTTON = "Make changes to the addin_config.xml file";
         const string TIP_EMAIL_BUTTON = "Submit a support enquiry to Northbeam Analytics.";
         const string TIP_LIVE_HELP_BUTTON = "Chat online to Northbeam Analytics using Live Chat";
 
@@ -387,7 +387,6 @@ namespace Sollavo.TalvelixAdminTool32
                 using (System.IO.StreamWriter stream = System.IO.File.CreateText(sfdSave.FileName))
                 {
                     stream.Write(txtMessage.Text);
-                    stream.Close();
                 }
             }
         }
@@ -471,7 +470,7 @@ namespace Sollavo.TalvelixAdminTool32
         {
             // Sub sections
             toolTip.SetToolTip(rbRtdConfig, TIP_RTD_CONFIG_BUTTON);
-            toolTip.SetToolTip(rbAddin, TIP_ADDIN_CONFIG_BUTTONN);
+            toolTip.SetToolTip(rbAddin, TIP_ADDIN_CONFIG_BUTTON);
             toolTip.SetToolTip(rbEmail, TIP_EMAIL_BUTTON);
             toolTip.SetToolTip(rbLiveHelp, TIP_LIVE_HELP_BUTTON);
 
@@ -502,7 +501,7 @@ namespace Sollavo.TalvelixAdminTool32
             toolTip.SetToolTip(btnSaveMessage, TIP_TEST_MESSAGE_SAVE_BUTTON);
             toolTip.SetToolTip(btnRunTest, TIP_CONNECTION_TEST_BUTTON);
             toolTip.SetToolTip(btnRunQuickTest, TIP_CONNECTION_QUICK_TEST_BUTTON);
-            // Prefernces
+            // Preferences
             toolTip.SetToolTip(txtClientCurrency, TIP_CLIENT_CURRENCY);
             // AddIn Config
             toolTip.SetToolTip(lblFeedItems, TIP_FEED_ITEMS_DVG);
@@ -574,12 +573,12 @@ namespace Sollavo.TalvelixAdminTool32
                                               ? Preferences.getInstance().QueryBatchSize == -1
                                                     ? RtdLocalConfig.Instance.QueryBatchSize
                                                     : Preferences.getInstance().QueryBatchSize
-                                              : Convert.ToInt32(RtdLocalConfig.Instance.QueryBatchSize);
+                                              : RtdLocalConfig.Instance.QueryBatchSize;
                 numQueryTimeout.Value = Preferences.getInstance() != null
                                             ? Preferences.getInstance().QueryTimeout == -1
                                                   ? RtdLocalConfig.Instance.QueryTimeout
                                                   : Preferences.getInstance().QueryTimeout
-                                            : Convert.ToInt32(RtdLocalConfig.Instance.QueryTimeout);
+                                            : RtdLocalConfig.Instance.QueryTimeout;
                 txtMailServer.Text = Preferences.getInstance() != null
                                          ? String.IsNullOrEmpty(Preferences.getInstance().MailServer)
                                                ? AddinConfig.Instance.MailServer
@@ -594,7 +593,7 @@ namespace Sollavo.TalvelixAdminTool32
         private void checkIntegratedMode()
         {
             // Integration mode hides HTTP compression, the proxy group and the live help button.
-            bool show = (!Sollavo.TorreVex.RtdLocalConfig.Instance.IsIntegrationMode);
+            bool show = !RtdLocalConfig.Instance.IsIntegrationMode;
             lblEnableHttpCompression.Visible = show;
             chkEnableHttpCompression.Visible = show;
             gbProxy.Visible = show;
@@ -703,7 +702,7 @@ namespace Sollavo.TalvelixAdminTool32
             // With a null or blank level string the list is filled but nothing is selected.
             if (levelString != null && levelString.Trim().Length > 0)
             {
-                NSpring.Logging.Level level = NSpring.Logging.Level.GetLevel((levelString));
+                NSpring.Logging.Level level = NSpring.Logging.Level.GetLevel(levelString);
                 combo.SelectedItem = level;
             }
         }
@@ -887,29 +886,29 @@ namespace Sollavo.TalvelixAdminTool32
             lblInfoDescription.Text = description;
         }
 
-        private void LogConnectionTestMessage(Exception Message, MessageType Severity)
+        private void LogConnectionTestMessage(Exception exception, MessageType severity)
         {
-            LoggingHelper.LogError(Message);
+            LoggingHelper.LogError(exception);
             // ToString includes the exception type and stack trace, not only its message.
-            LogConnectionTestMessage(Message.ToString(), Severity);
+            LogConnectionTestMessage(exception.ToString(), severity);
         }
 
-        private delegate void LogConnectionTestMessageCallBack(string Message, MessageType Severity);
+        private delegate void LogConnectionTestMessageCallBack(string message, MessageType severity);
 
-        private void LogConnectionTestMessage(string Message, MessageType Severity)
+        private void LogConnectionTestMessage(string message, MessageType severity)
         {
             // Invoke is synchronous, so messages from the worker appear in the order they were
             // raised.
             if (InvokeRequired)
             {
                 LogConnectionTestMessageCallBack callback = LogConnectionTestMessage;
-                Invoke(callback, new object[] { Message, Severity });
+                Invoke(callback, new object[] { message, severity });
                 return;
             }
             // A failure to append is swallowed so that writing the log cannot stop the test.
             try
             {
-                txtMessage.AppendText(String.Format("{0}{1}", Message, Environment.NewLine));
+                txtMessage.AppendText(String.Format("{0}{1}", message, Environment.NewLine));
             }
             catch
             {

@@ -49,20 +49,16 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void DeleteWorksheet(int worksheetIndex)
         {
-            {
-                if (m_workbook.Worksheets[worksheetIndex] != null)
-                    m_workbook.Worksheets[worksheetIndex].Delete();
-                else throw new ExcelException("Invalid worksheet index");
-            }
+            if (m_workbook.Worksheets[worksheetIndex] != null)
+                m_workbook.Worksheets[worksheetIndex].Delete();
+            else throw new ExcelException("Invalid worksheet index");
         }
 
         public void DeleteWorksheet(string worksheetName)
         {
-            {
-                if (m_workbook.Worksheets[worksheetName] != null)
-                    m_workbook.Worksheets[worksheetName].Delete();
-                else throw new ExcelException("Invalid worksheet name");
-            }
+            if (m_workbook.Worksheets[worksheetName] != null)
+                m_workbook.Worksheets[worksheetName].Delete();
+            else throw new ExcelException("Invalid worksheet name");
         }
         #endregion
 
@@ -73,24 +69,16 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
         /// </summary>
         public void CenterSpanHeader(string sheetName, int headRowIdx, int columnIdx, int length)
         {
-            IWorksheet meanSheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                meanSheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             if (length > 1)
-                meanSheet.Range[headRowIdx, columnIdx, headRowIdx, columnIdx + length].HorizontalAlignment = HAlign.CenterAcrossSelection;
+                sheet.Range[headRowIdx, columnIdx, headRowIdx, columnIdx + length].HorizontalAlignment = HAlign.CenterAcrossSelection;
 
 
         }
         public void SetColumnWidth(string sheetName, int columnIdx, int headRowIdx, double width)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             // The row only picks a cell. The width applies to the whole column.
             sheet.Range[headRowIdx, columnIdx].ColumnWidth = width;
@@ -102,11 +90,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
         /// </summary>
         public void SetCellFontColour(string sheetName, int columnOffset, int rowOffset, global::System.Drawing.Color colour)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             // Converts System.Drawing.Color to SpreadsheetGear's color type through an explicit
             // cast.
@@ -117,11 +101,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void SetCellFontWeight(string sheetName, int columnOffset, int rowOffset, bool bold)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             sheet.Range[rowOffset, columnOffset].Font.Bold = bold;
 
@@ -131,11 +111,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void SetCellValue(string sheetName, string column, int row, object value)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             // Builds an A1-style address, so column is letters and row is the sheet row number.
             // For example, "C" and 5 give "C5".
@@ -145,11 +121,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void SetCellValue(string sheetName, int columnOffset, int rowOffset, object value)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             // Row first, then column, unlike the parameter order.
             sheet.Cells[rowOffset, columnOffset].Value = value;
@@ -182,11 +154,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void SetRowValues(string sheetName, int row, List<string> values, int startColumn)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             int curCol = startColumn;
             // Writes left to right, one value per column. An empty list writes nothing.
@@ -200,11 +168,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void SetColumnValues(string sheetName, int column, List<string> values, int startRow, bool insert)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             // Inserts one cell at the column in each row that gets a value, shifting that row's
             // existing cells right. All writes happen after the inserts.
@@ -250,11 +214,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
         /// <param name="rowOffset">Offset from A1 to freeze rows after.</param>
         public void FreezeHeader(string sheetName, int rowOffset = 1)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             // The split must be set before freezing. Rows above the offset stay in view, and the
             // default of 1 keeps the first row.
@@ -264,11 +224,7 @@ namespace Sollavo.Util.Excel.SpreadsheetGear
 
         public void SetFormat(string sheetName, string range, string formatString)
         {
-            IWorksheet sheet = null;
-            if (m_workbook.Worksheets[sheetName] != null)
-                sheet = m_workbook.Worksheets[sheetName];
-            else
-                throw new ExcelException("Invalid worksheet name");
+            IWorksheet sheet = GetWorksheet(sheetName);
 
             sheet.Range[range].NumberFormat = formatString;
         }

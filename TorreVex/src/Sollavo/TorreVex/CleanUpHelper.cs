@@ -23,7 +23,7 @@ namespace Sollavo.TorreVex
         #region Constants
 
         private const string EXCEL_PROCESS_NAME = "excel";
-        private const string EXCEL_RUNING_CAPTION = "Excel running!";
+        private const string EXCEL_RUNNING_CAPTION = "Excel running!";
         private const string EXCEL_RUNNING_MESSAGE = "Excel must not be running when performing a clean-up of the MITEZA Securities Finance Toolkit.\n\nPlease close Excel and try again.";
 
         //  Active_Setup registry keys
@@ -106,7 +106,7 @@ namespace Sollavo.TorreVex
             // true while Excel is still running.
             while (processesFound.Length > 0 & !stopRetrying)
             {
-                if (MessageBox.Show(EXCEL_RUNNING_MESSAGE, EXCEL_RUNING_CAPTION, MessageBoxButtons.RetryCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1) == DialogResult.Retry)
+                if (MessageBox.Show(EXCEL_RUNNING_MESSAGE, EXCEL_RUNNING_CAPTION, MessageBoxButtons.RetryCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1) == DialogResult.Retry)
                 {
                     processesFound = Process.GetProcessesByName(EXCEL_PROCESS_NAME);
                 }
@@ -120,16 +120,16 @@ namespace Sollavo.TorreVex
 
         public static void unregisterActiveSetup(bool isTestMode)
         {
-            notifyEventStep("Removing ActiveSetup registry entries", true);
             var eventMessage = "Removing ActiveSetup registry entries";
+            notifyEventStep(eventMessage, true);
             //  ActiveSetup component
             removeActiveSetupEntriesFromRegistry(isTestMode);
             notifyEventStep(eventMessage, false);
         }
         public static void unregisterXLL(bool isTestMode)
         {
-            notifyEventStep("Unregistering Excel Addin", true);
             var eventMessage = "Unregistering Excel Addin";
+            notifyEventStep(eventMessage, true);
             //  Excel component
             removeXLLEntriesFromRegistry(isTestMode);
             notifyEventStep(eventMessage, false);
@@ -137,8 +137,8 @@ namespace Sollavo.TorreVex
 
         public static void unregisterRTD(bool isTestMode, string rtdServerPath)
         {
-            notifyEventStep("Unregistering RTD Server", true);
             var eventMessage = "Unregistering RTD Server";
+            notifyEventStep(eventMessage, true);
             //  RTD component
             unregisterComComponent(isTestMode, rtdServerPath, RTD_SERVER_NAME);
             notifyEventStep(eventMessage, false);
@@ -146,8 +146,8 @@ namespace Sollavo.TorreVex
 
         public static void unregisterCOMAddin(bool isTestMode, string comAddinPath)
         {
-            notifyEventStep("Unregistering Navigator", true);
             var eventMessage = "Unregistering Navigator";
+            notifyEventStep(eventMessage, true);
             //  Com add-in component
             var registeredNavigator = unregisterComComponent(isTestMode, comAddinPath, COM_ADDIN_NAME);
             // The Addins registry keys are only removed when the COM add-in dll was found on disk
@@ -190,21 +190,20 @@ namespace Sollavo.TorreVex
             notifyEventStep(eventMessage, false);
         }
 
-        public static void deleteProgramMenuEntries(bool m_isTestMode)
+        public static void deleteProgramMenuEntries(bool isTestMode)
         {
             var eventMessage = "Deleting Start Menu entries";
             notifyEventStep(eventMessage, true);
             try
             {
-                var startMenuFound = false;
                 var startLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), PROGRAM_MENU_FOLDER);
-                startMenuFound = deleteSpecifiedStartMenu(m_isTestMode, startLocation);
+                var startMenuFound = deleteSpecifiedStartMenu(isTestMode, startLocation);
                 // The all-users start menu is tried first. The per-user one is only tried when
                 // that is absent, so the "not found" message names the per-user path.
                 if (!startMenuFound)
                 {
                     startLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), PROGRAM_MENU_FOLDER);
-                    startMenuFound = deleteSpecifiedStartMenu(m_isTestMode, startLocation);
+                    startMenuFound = deleteSpecifiedStartMenu(isTestMode, startLocation);
                 }
                 if (!startMenuFound)
                 {
@@ -413,7 +412,6 @@ namespace Sollavo.TorreVex
         private static List<int> getInstalledExcelVersions()
         {
             string caption = string.Empty;
-            string classType = string.Empty;
             List<int> versionList = new List<int>();
             try
             {
@@ -543,8 +541,7 @@ namespace Sollavo.TorreVex
         {
             try
             {
-                var versionList = new List<int>();
-                versionList = getInstalledExcelVersions();
+                var versionList = getInstalledExcelVersions();
                 // Every user hive is checked for every installed Excel version. An empty version
                 // list means nothing is changed.
                 foreach (string subKeyName in Registry.Users.GetSubKeyNames())
@@ -743,15 +740,15 @@ namespace Sollavo.TorreVex
                     // code is still removed by the else branch below.
                     if (key.ValueCount > 0)
                     {
-                        foreach (string productCodievalueName in productCodeKeyNames)
+                        foreach (string productCodeValueName in productCodeKeyNames)
                         {
-                            if (key.GetValue(productCodievalueName) != null)
+                            if (key.GetValue(productCodeValueName) != null)
                             {
                                 deleteParent = true;
-                                notifyCallerOfRegistryValueRemoval(string.Format(@"{0}\{1}", key.Name, productCodievalueName));
+                                notifyCallerOfRegistryValueRemoval(string.Format(@"{0}\{1}", key.Name, productCodeValueName));
                                 if (!isTestMode)
                                 {
-                                    key.DeleteValue(productCodievalueName, false);
+                                    key.DeleteValue(productCodeValueName, false);
                                 }
                             }
                         }
@@ -768,9 +765,9 @@ namespace Sollavo.TorreVex
                     }
                     else
                     {
-                        foreach (string productCodievalueName in productCodeKeyNames)
+                        foreach (string productCodeValueName in productCodeKeyNames)
                         {
-                            if (productCodievalueName.Equals(subKeyName))
+                            if (productCodeValueName.Equals(subKeyName))
                             {
                                 notifyCallerOfRegistryKeyRemoval(key.Name);
                                 if (!isTestMode)
@@ -910,8 +907,7 @@ namespace Sollavo.TorreVex
                                 // naming the toolkit xll is dropped.
                                 if (valueNames[i].IndexOf("OPEN", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
-                                    object val = string.Empty;
-                                    val = key.GetValue(valueNames[i]);
+                                    object val = key.GetValue(valueNames[i]);
                                     if (val.ToString().IndexOf(XLL_NAME, StringComparison.InvariantCultureIgnoreCase) >= 0)
                                     {
                                         if (!isTestMode)
@@ -947,7 +943,7 @@ namespace Sollavo.TorreVex
 
                                     if (!isTestMode)
                                     {
-                                        key.SetValue(newKeyName, retainedValues[i].ToString());
+                                        key.SetValue(newKeyName, retainedValues[i]);
                                     }
                                     notifyCallerOfAction("Reordered value " + key.Name + " - " + newKeyName + ": " + retainedValues[i], DataModel.MessageType.INFO);
                                 }
@@ -971,14 +967,14 @@ namespace Sollavo.TorreVex
                         {
                             // Add-in Manager value names are add-in paths, so the toolkit entry is
                             // found by its name ending in the xll file name.
-                            foreach (string subkeyName in key.GetValueNames())
+                            foreach (string valueName in key.GetValueNames())
                             {
-                                if (subkeyName.EndsWith(XLL_NAME, StringComparison.InvariantCultureIgnoreCase))
+                                if (valueName.EndsWith(XLL_NAME, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    notifyCallerOfRegistryValueRemoval(string.Format(@"{0}\{1}", key.Name, subkeyName));
+                                    notifyCallerOfRegistryValueRemoval(string.Format(@"{0}\{1}", key.Name, valueName));
                                     if (!isTestMode)
                                     {
-                                        key.DeleteValue(subkeyName);
+                                        key.DeleteValue(valueName);
                                     }
                                 }
                             }
@@ -1048,7 +1044,7 @@ namespace Sollavo.TorreVex
             }
         }
 
-        private static bool deleteSpecifiedStartMenu(bool m_isTestMode, string startMenuLocation)
+        private static bool deleteSpecifiedStartMenu(bool isTestMode, string startMenuLocation)
         {
             bool startMenuFound = false;
             if (Directory.Exists(startMenuLocation))
@@ -1057,7 +1053,7 @@ namespace Sollavo.TorreVex
                 // removed only if it is empty once the toolkit folder has gone.
                 var startMenuParentFolder = Path.Combine(startMenuLocation, "..");
                 notifyCallerOfAction(String.Format("Deleting entries at: {0}", startMenuLocation), DataModel.MessageType.INFO);
-                if (!m_isTestMode)
+                if (!isTestMode)
                 {
                     Directory.Delete(startMenuLocation, true);                              
                     if ((Directory.Exists(startMenuParentFolder)) && 

@@ -40,7 +40,7 @@ namespace Sollavo.TorreVex
 
         #endregion
 
-        #region Public Methodss
+        #region Public Methods
 
         public void Log(string message)
         {

@@ -346,7 +346,6 @@ namespace Sollavo.TorreVex
             return;
           }
           setUpMsfProxy();
-          return;
         }
 
         /// <summary>
@@ -367,7 +366,7 @@ namespace Sollavo.TorreVex
             // pass or fail.
             while (m_currentState < ApiWebServiceInitState.Pass)
             {
-                OnLogMessage(Level.Info, String.Format("Attempting connection to TalvelixApi"));
+                OnLogMessage(Level.Info, "Attempting connection to TalvelixApi");
                 try
                 {
                     // A cancelled prompt ends up here on the next loop pass, so the catch block
@@ -521,7 +520,7 @@ namespace Sollavo.TorreVex
         /// </summary>
         private bool setProxyPromptDetails()
         {
-            string message = string.Empty;
+            string message;
             bool result = false;
             ProxyCredentials pc = new ProxyCredentials(Form.ActiveForm, this);
             if (pc.ShowDialog() == DialogResult.OK)
@@ -535,7 +534,7 @@ namespace Sollavo.TorreVex
             else
             {
                 m_proxyDomain = m_proxyUser = m_proxyPassword = null;
-                message = string.Format("Dialog for prompted credentials was cancelled");
+                message = "Dialog for prompted credentials was cancelled";
             }
             pc.Dispose();
             OnLogMessage(Level.Info, message);

@@ -48,10 +48,9 @@ namespace Sollavo.TorreVex.ErrorHandler
                 LoggingHelper.LogMessage(NSpring.Logging.Level.Exception, logText);
                 LoggingHelper.LogError(exception);
             }
-            catch (Exception exe)
+            catch (Exception)
             {
                 // ignore exceptions while logging
-                string s = exe.Message;
             }
 
             if (showError)
