@@ -384,13 +384,13 @@ namespace Sollavo.Util.BaseTypes
         /// <returns>A deep copy</returns>
 		public object Clone()
 		{
-			DateRangeSet cout = new DateRangeSet();
+			DateRangeSet copy = new DateRangeSet();
 			foreach (DateRange rng in this)
 			{
 				// Re-adding through Add rebuilds the order and merging in the copy.
-				cout.Add((DateRange)rng.Clone() , true);
+				copy.Add((DateRange)rng.Clone() , true);
 			}
-			return cout;
+			return copy;
 		}
 
 		/// <summary>
